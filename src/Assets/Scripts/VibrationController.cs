@@ -1,0 +1,9 @@
+using UnityEngine;
+using Nova;
+
+public class VibrationController : MonoBehaviour
+{
+    public void OnBadMove()
+    {
+    }
+}
