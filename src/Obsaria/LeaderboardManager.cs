@@ -156,7 +156,7 @@ public class LeaderboardManager : MonoBehaviour
 
         try
         {
-            LeaderboardEntry entry = await LeaderboardsService.Instance.GetPlayerScoreAsync(
+            var entry = await LeaderboardsService.Instance.GetPlayerScoreAsync(
                 leaderboardId,
                 new GetPlayerScoreOptions { }
                 );

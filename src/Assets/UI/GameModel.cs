@@ -107,7 +107,7 @@ public class GameModel : MonoBehaviour
     public int ShufflingSeed;
     public int cardsPlayedInRoundCount;
 
-    public List<int> CardsPlayedMemory = new(capacity: 52);
+    public List<int> CardsPlayedMemory = new(new int[52]);
     public A_CardModelBase.CardValue lastPlayedCardValue;
 
     public int cardsInTrickCount;

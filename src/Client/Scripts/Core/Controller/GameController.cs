@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static Game.GameModel;
+using static GameModel;
 using Random = UnityEngine.Random;
 
 namespace Game

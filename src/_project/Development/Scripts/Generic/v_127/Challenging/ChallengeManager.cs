@@ -210,7 +210,7 @@ public class ChallengeManager : MonoBehaviour
 
             // Make sure we aren't in some other relay session
             if (RelayManager.Instance != null)
-                await RelayManager.Instance.LeaveRelaySessionAsync(graceful: true);
+                await RelayManager.Instance.LeaveRelaySessionAsync(clearLobbyMetadata: true);
             AcceptedChallenge.Raise(this);
             myChallangeStatus.challangeStatus = challangeStatusValues.accepted;
             // Find the current lobby and whether we are the host
@@ -256,7 +256,7 @@ public class ChallengeManager : MonoBehaviour
             {
                 Debug.Log($"🥷 Starting Host (ws={useWs})");
                 // Start the Relay host
-                string joinCode = await RelayManager.Instance.StartRelayHostAsync(maxPlayers: 4, hostForceWebSocket: useWs);
+                string joinCode = await RelayManager.Instance.StartRelayHostAsync(maxConnections: 4, useWebSockets: useWs);
                 if (string.IsNullOrEmpty(joinCode))
                 {
                     Debug.LogError("Failed to start host.");
@@ -318,7 +318,7 @@ public class ChallengeManager : MonoBehaviour
                 if (!string.IsNullOrEmpty(joinCode))
                 {
                     Debug.Log($"🥷 found joinCode {joinCode} {hostWs})");
-                    bool joined = await RelayManager.Instance.JoinRelayClientAsync(joinCode, hostForceWebSocket: hostWs);
+                    bool joined = await RelayManager.Instance.JoinRelayClientAsync(joinCode, useWebSockets: hostWs);
                     if (!joined)
                     {
                         Debug.LogError("🥷 ❌ JoinRelayClientAsync failed.");
