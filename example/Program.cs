@@ -18,6 +18,7 @@ public static class Program
     private static string _lastBoard = "";
     private static readonly Stopwatch Quiet = Stopwatch.StartNew();
     private static readonly Dictionary<string, bool> Shown = new();
+    private static readonly Dictionary<string, string> LastText = new();
 
     public const string Help = "commands: start, bet N, click N, take, hint, debug, fast, selfplay, qai, name NEW-NAME, rules, sysinfo, " +
                                "settings, stats, leaderboard, lobby, leave, challenge N, accept, deny, ok, exit, quit";
@@ -83,6 +84,7 @@ public static class Program
         if (!text.gameObject.activeInHierarchy || text.name.EndsWith("(Clone)")) return;
         ShowBoxes();
         var label = text.name == "Title" || text.name == "Message" ? text.transform.parent.name + " " + text.name : text.name;
+        LastText[label] = text.text;
         Say($"{label}: {text.text}");
     }
 
@@ -167,10 +169,11 @@ public static class Program
                 break;
             case "leave": _scene.Lobbies.LeaveCurrentLobby(); break;
             case "challenge":
-                var rows = _scene.Lobby.gameObject.GetComponentsInChildren<NetworkPlayerListItem>().Where(i => i.gameObject.activeInHierarchy).ToList();
-                if (n >= 1 && n <= rows.Count) ((UIBlock)typeof(NetworkPlayerListItem).GetField("challengeButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rows[n - 1])).Click();
-                else Say("No such player.");
+                var rows = PlayerRows();
+                if (n >= 1 && n <= rows.Count && ChallengeButton(rows[n - 1]).gameObject.activeInHierarchy) ChallengeButton(rows[n - 1]).Click();
+                else Say("No such player to challenge.");
                 break;
+            case "accept" or "deny" when !_scene.ChallengeBox.gameObject.activeInHierarchy: Say("No challenge to answer."); break;
             case "accept": _scene.ChallengeBox.onButtonAccepted(); break;
             case "deny": _scene.ChallengeBox.onButtonDeDenied(); break;
             case "ok":
@@ -191,10 +194,22 @@ public static class Program
             Say($"  {item.transform.parent.name}: {row(item)}");
     }
 
+    private static List<NetworkPlayerListItem> PlayerRows() =>
+        _scene.Lobby.gameObject.GetComponentsInChildren<NetworkPlayerListItem>().Where(i => i.gameObject.activeInHierarchy).ToList();
+
+    private static UIBlock ChallengeButton(NetworkPlayerListItem row) =>
+        (UIBlock)typeof(NetworkPlayerListItem).GetField("challengeButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(row);
+
     private static void ShowLobby()
     {
+        ShowBoxes();
+        // The title set while the lobby view was closed.
+        if (LastText.GetValueOrDefault("Lobby Title") != _scene.Lobby.Title.text) Say($"Lobby Title: {LastText["Lobby Title"] = _scene.Lobby.Title.text}");
         ShowList<LobbyListItem>(i => string.Join(" | ", i.gameObject.GetComponentsInChildren<TextBlock>().Select(t => t.Text)));
-        ShowList<NetworkPlayerListItem>(i => string.Join(" | ", i.gameObject.GetComponentsInChildren<TextBlock>().Select(t => t.Text)));
+        var rows = PlayerRows();
+        for (int i = 0; i < rows.Count; i++)
+            Say($"  Player {i + 1}: {string.Join(" | ", rows[i].gameObject.GetComponentsInChildren<TextBlock>().Select(t => t.Text))}" +
+                (ChallengeButton(rows[i]).gameObject.activeInHierarchy ? "  [challenge]" : ""));
     }
 
     private static void Quit()

@@ -217,9 +217,11 @@ namespace Unity.Services.Lobbies
         public string LobbyId, PlayerId;
         public SynchronizationContext Context;
         public LobbyEventCallbacks Callbacks { get; set; }
+        private bool _unsubscribed;
 
         public Task UnsubscribeAsync()
         {
+            _unsubscribed = true;
             LobbyService.Subscriptions.Remove(this);
             Callbacks.State(LobbyEventConnectionState.Unsubscribed);
             return Task.CompletedTask;
@@ -227,7 +229,8 @@ namespace Unity.Services.Lobbies
 
         public void Post(Action<LobbyEventCallbacks> call)
         {
-            if (Context != null) Context.Post(_ => call(Callbacks), null);
+            // Nothing reaches a subscriber after it unsubscribed, even what was on its way.
+            if (Context != null) Context.Post(_ => { if (!_unsubscribed) call(Callbacks); }, null);
             else call(Callbacks);
         }
     }
