@@ -11,7 +11,7 @@ public class RemoteGameDataLoader : MonoBehaviour
 
     [SerializeField] private GameEvent notValidVersionEvent;
 
-    private const string ConfigUrl = "https://config.example/static/game_config.json";
+    [SerializeField] private string ConfigUrl = "https://config.example/static/game_config.json";
 
     private async void Start()
     {
@@ -42,7 +42,7 @@ public class RemoteGameDataLoader : MonoBehaviour
             return;
         }
 
-        if (!IsValidConfig(config))
+        if (config == null || !IsValidConfig(config))
         {
             Debug.LogError("❌ Game config is invalid or incomplete. Load aborted.");
             return;
