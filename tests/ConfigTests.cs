@@ -106,7 +106,7 @@ public class ConfigTests : EngineTest
         foreach (var (at, why) in new[]
                  {
                      (url + "broken.json", "Failed to parse game config JSON."), (url + "short.json", "AES key appears invalid."),
-                     (url + "empty.json", "Game config is invalid or incomplete."), (url + "none.json", "Failed to load game config: HTTP/1.1 404"),
+                     (url + "empty.json", "Failed to parse game config JSON."), (url + "none.json", "Failed to load game config: HTTP/1.1 404"),
                      ($"http://127.0.0.1:{FreePort()}/cfg.json", "Failed to load game config: ")
                  })
         {

@@ -20,6 +20,8 @@ public abstract class EngineTest : IDisposable
         Host.EnsureMainThread();
         Host.Reset();
         UnityAuthenticator._isInitialized = false;
+        LeaderboardManager.LeaderBoard.Clear();
+        LeaderboardManager.MySurroundingScores.Clear();
         typeof(EconomyManager).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         DataPath = Directory.CreateTempSubdirectory("play7-").FullName;
         Application.persistentDataPath = DataPath;

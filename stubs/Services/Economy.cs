@@ -87,13 +87,11 @@ namespace Unity.Services.CloudCode
             {
                 case "adjustCurrency":
                     balance += Convert.ToInt64(args["amount"]);
-                    if (balance < 0) throw new CloudCodeException("Insufficient balance of " + currency);
                     EconomyService.Balances[key] = balance;
                     answer = new { currencyId = currency, newBalance = balance };
                     break;
                 case "setCurrency":
                     balance = Convert.ToInt64(args["value"]);
-                    if (balance < 0) throw new CloudCodeException("A balance can not be negative");
                     EconomyService.Balances[key] = balance;
                     answer = new { currencyId = currency, newBalance = balance };
                     break;

@@ -244,10 +244,9 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return default;
             JsonNode node;
             try { node = JsonNode.Parse(json); }
-            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
+            catch (Exception e) when (e is JsonException || e is ArgumentNullException) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
             if (node is not JsonObject) throw new ArgumentException("JSON must represent an object type.");
             return (T)Read(node, typeof(T));
         }

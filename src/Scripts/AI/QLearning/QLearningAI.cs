@@ -98,7 +98,7 @@ public class QLearningAI : MonoBehaviour, IAIPlayer
         if (!csvInitialized)
         {
             File.WriteAllText(statsLogPath,
-                        "RoundsPlayed,RoundsWon,roundWinrate,RoundReward,CumulativeReward,avgReward,Response Count,States created,States found,Trick Played count,WonTricks,TrickWinRate,ELOEpsilon\n");
+                        "RoundsPlayed,RoundsWon,roundWinrate,RoundReward,CumulativeReward,avgReward,Response Count,States created,States found,Trick Played count,WonTricks,TrickWinRate,ELO,Epsilon\n");
             csvInitialized = true;
         }
     
@@ -116,7 +116,7 @@ public class QLearningAI : MonoBehaviour, IAIPlayer
                        $"{tricksPlayedCount}," +
                        $"{wonTricks}," +
                        $"{trickWinRate}," +
-                       $"{ELO}" +
+                       $"{ELO}," +
                        $"{botBrain.epsilon}" +
                        $"\n";
 

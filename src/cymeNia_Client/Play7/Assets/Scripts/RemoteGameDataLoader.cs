@@ -42,7 +42,7 @@ public class RemoteGameDataLoader : MonoBehaviour
             return;
         }
 
-        if (config == null || !IsValidConfig(config))
+        if (!IsValidConfig(config))
         {
             Debug.LogError("❌ Game config is invalid or incomplete. Load aborted.");
             return;
