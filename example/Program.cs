@@ -37,6 +37,7 @@ public static class Program
         });
         _scene.Listen("playedCardEvent", (s, d) => { _waitingForPlayer = false; ShowBoard(); });
         _scene.Listen("wonTrickEvent", (s, d) => _waitingForPlayer = false);
+        _scene.Listen("playedBadCardEvent", (s, d) => Say("[the screen flashes red]"));
         _scene.Listen("NotValidVersion", (s, d) => Say($"This version is too old: {d} or newer is required."));
         Say(Help);
 
