@@ -106,4 +106,30 @@ public class GameTests : EngineTest
         Assert.Equal(won + 2, _scene.Dealer.GetCardCountInPlayerWonSlot(mine));
         Assert.All(trick, c => Assert.NotEqual("GameSlot", c.ParentCardSlot.tag));
     }
+
+    [Fact]
+    public void HintNamesACard_AndTheTogglesShowTheOpponentSwitchItAndPlayForMe()
+    {
+        int played = 0;
+        _scene.Listen("playedCardEvent", (s, d) => played++);
+        StartGame();
+        WaitForMyTurn();
+        _scene.Game.OnButtonHintClicked();
+        Assert.Contains(_messages.Last(), Hand.Select(c => c.Name));
+
+        var opponent = _scene.Dealer.GetCardsFromSlots(_scene.Dealer.GetOponentSlots());
+        _scene.Game.OnToggleDebug();
+        Assert.All(opponent, c => Assert.True(c.IsFrontShown));
+        _scene.Game.OnToggleDebug();
+        Assert.All(opponent, c => Assert.False(c.IsFrontShown));
+
+        _scene.Game.OnToggleQAI();
+        Assert.Equal(_scene.Qai.ELO, Gm.Opponent.ELO);
+        _scene.Game.OnToggleQAI();
+        Assert.Equal(_scene.Ai.ELO, Gm.Opponent.ELO);
+
+        int before = played;
+        _scene.Game.OnToggleSelfPlay();
+        Assert.True(played > before);
+    }
 }

@@ -15,7 +15,7 @@ namespace UnityEngine
     public static class Host
     {
         private static readonly List<GameObject> Objects = new();
-        private static readonly MainThreadContext Context = new();
+        private static MainThreadContext Context = new();
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
         private static double _lastFrame;
 
@@ -73,13 +73,14 @@ namespace UnityEngine
         public static List<T> FindObjectsOfType<T>() =>
             Objects.ToList().SelectMany(o => o.components).OfType<T>().ToList();
 
-        /// <summary>Destroys every object and drops queued work: a fresh scene.</summary>
+        /// <summary>Destroys every object and drops queued work, and what is still on its way: a fresh scene.</summary>
         public static void Reset()
         {
             EnsureMainThread();
             foreach (var go in Objects.ToList().Where(o => o.transform.parent == null)) go.DestroyTree();
             Objects.Clear();
-            Context.Clear();
+            Context = new MainThreadContext();
+            EnsureMainThread();
             Resetting?.Invoke();
         }
 
@@ -177,11 +178,6 @@ namespace UnityEngine
             public void Wait(int milliseconds)
             {
                 if (_queue.IsEmpty) _signal.Wait(milliseconds);
-            }
-
-            public void Clear()
-            {
-                while (_queue.TryDequeue(out _)) { }
             }
         }
     }
