@@ -26,11 +26,9 @@ namespace Unity.Services.Core
         static UnityServices() => Host.Resetting += () => State = ServicesInitializationState.Uninitialized;
 
         public static ServicesInitializationState State { get; private set; }
-        public static string EnvironmentName { get; private set; }
 
         public static Task InitializeAsync(InitializationOptions options = null)
         {
-            EnvironmentName = options?.EnvironmentName ?? "production";
             State = ServicesInitializationState.Initialized;
             return Task.CompletedTask;
         }

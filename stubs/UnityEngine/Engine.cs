@@ -30,9 +30,6 @@ namespace UnityEngine
     public static class Time
     {
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
-        public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
-        public static int frameCount { get; internal set; }
         public static float realtimeSinceStartup => (float)Clock.Elapsed.TotalSeconds;
     }
 

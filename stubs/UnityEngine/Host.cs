@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -16,8 +15,6 @@ namespace UnityEngine
     {
         private static readonly List<GameObject> Objects = new();
         private static MainThreadContext Context = new();
-        private static readonly Stopwatch Clock = Stopwatch.StartNew();
-        private static double _lastFrame;
 
         /// <summary>Raised by Reset, for the stand-in services to forget their state.</summary>
         internal static event Action Resetting;
@@ -35,11 +32,6 @@ namespace UnityEngine
         public static void Frame()
         {
             EnsureMainThread();
-            var now = Clock.Elapsed.TotalSeconds;
-            Time.deltaTime = (float)(now - _lastFrame);
-            _lastFrame = now;
-            Time.time = (float)now;
-            Time.frameCount++;
             Context.RunPending();
             var live = Behaviours().ToList();
             foreach (var mb in live)
@@ -59,10 +51,10 @@ namespace UnityEngine
         /// <summary>Runs frames until the condition holds or the time-out passes; says whether it held.</summary>
         public static bool RunUntil(Func<bool> condition, float timeoutSeconds)
         {
-            var end = Clock.Elapsed.TotalSeconds + timeoutSeconds;
+            var end = Time.realtimeSinceStartup + timeoutSeconds;
             while (!condition())
             {
-                if (Clock.Elapsed.TotalSeconds > end) return false;
+                if (Time.realtimeSinceStartup > end) return false;
                 Frame();
                 Context.Wait(5);
             }
