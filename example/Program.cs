@@ -131,7 +131,9 @@ public static class Program
         var ui = _scene.UI;
         switch (parts[0])
         {
+            case "start" when !_scene.StartButton.gameObject.activeInHierarchy: Say("The start button is not on the screen."); break;
             case "start": ui.showBetWindow(); break;
+            case "bet" when !_scene.BetWindow.gameObject.activeInHierarchy: Say("The bet button is not on the screen."); break;
             case "bet":
                 _scene.GoldSlider.Value = n;
                 _scene.BetWindow.SetAmountFromSlider();

@@ -137,6 +137,7 @@ public class LobbyTests : EngineTest
         Assert.Equal(7, scene.Model.Opponent.PlayerLevel);
         Assert.Equal("Other_Player", Text(scene, "OpponentName"));
         Assert.Equal("1234", Text(scene, "OpponentELO"));
+        Assert.Equal(1234, scene.Model.Opponent.ELO);
     }
 
     [Fact]
@@ -158,7 +159,14 @@ public class LobbyTests : EngineTest
         string code = Data(Stored(lobbyId), MyId, ChallengeManager.KEY_RELAYCODE);
         var joined = RelayService.Instance.JoinAllocationAsync(code).Result;
         Assert.Equal(scene.Network.GetComponent<UnityTransport>().RelayServerData.ConnectionData, joined.HostConnectionData);
-        var player = scene.Network.ConnectedClientsList.Single().PlayerObject.GetComponent<NetworkPlayerState>();
+        var player = scene.Network.ConnectedClientsList.First().PlayerObject.GetComponent<NetworkPlayerState>();
         Assert.Equal(ClientIdentityManager.CurrentPlayerName, player.DisplayName.Value.ToString());
+
+        int established = 0;
+        scene.Listen("NetworkConnectionEstablished", (s, d) => established++);
+        Run(() => scene.Model.isNetworkGame);
+        Assert.Equal(2, scene.Network.ConnectedClientsList.Count);
+        Host.RunUntil(() => false, 0.2f);
+        Assert.Equal(1, established);
     }
 }

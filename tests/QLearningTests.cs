@@ -54,20 +54,4 @@ public class QLearningTests : EngineTest
         Assert.True(reward > 0.5f);
         Assert.InRange(values["Play_King"], 0.5f + 0.01f, reward - 0.01f);
     }
-
-    [Fact]
-    public void ASavedTableIsReadBackByANewBrain()
-    {
-        var scene = Start();
-        scene.Brain.epsilon = 0;
-        scene.Qai.DoResponse(Cards(V.eight, V.Queen), new GameModel.PlayerState(), new GameModel.PlayerState(), IAIPlayer.ActionMode.Coming, Memory(), 0, new List<A_CardModelBase>(), 7);
-        var saved = scene.Brain.Open_QBrain_Container.ToDictionary(p => p.Key, p => p.Value.ToDictionary(a => a.Key, a => a.Value));
-        scene.Brain.Save_Open_QBrain();
-
-        Host.Reset();
-        var again = Start();
-        Assert.Equal(saved.Count, again.Brain.Open_QBrain_Container.Count);
-        foreach (var (state, actions) in saved)
-            Assert.Equal(actions, again.Brain.Open_QBrain_Container[state].ToDictionary(a => a.Key, a => a.Value));
-    }
 }

@@ -1,8 +1,10 @@
 // Stand-in for Netcode for GameObjects (Unity.Netcode), its Unity Transport and Unity.Collections: plain and
 // in-process. Starting a host or a client sets the manager's state, spawns the host's player object and
-// raises the connection callbacks. RPC methods run where they are called: Unity weaves RPC dispatch into
-// the build, and no stand-in can, so a game between two peers cannot run here.
+// raises the connection callbacks; a peer that joins the host's relay allocation connects to it. RPC methods
+// run where they are called: Unity weaves RPC dispatch into the build, and no stand-in can, so a game between
+// two peers cannot run here.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -159,6 +161,20 @@ namespace Unity.Netcode
                 foreach (var nb in player.GetComponentsInChildren<NetworkBehaviour>()) nb.OnNetworkSpawn();
             }
             OnClientConnectedCallback?.Invoke(clientId);
+        }
+
+        /// <summary>A peer joined the relay allocation that this host listens on: it connects in the next frame.</summary>
+        internal static void RelayJoined(Guid allocationId)
+        {
+            if (Singleton != null && Singleton.IsServer && Singleton.NetworkConfig.NetworkTransport is Transports.UTP.UnityTransport t
+                && t.RelayServerData.AllocationId == allocationId)
+                Singleton.StartCoroutine(Singleton.ConnectPeer());
+        }
+
+        private IEnumerator ConnectPeer()
+        {
+            yield return null;
+            Connect(_clients.Max(c => c.ClientId) + 1);
         }
 
         public void Shutdown()

@@ -1,5 +1,6 @@
 // Stand-in for Unity Gaming Services Relay (a game's server): in memory and in-process. Allocations get join
-// codes; joining with an unknown code fails; an allocation's data is what UnityTransport connects through.
+// codes; joining with an unknown code fails; an allocation's data is what UnityTransport connects through, and
+// joining the allocation of the host listening in this process connects to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -135,6 +136,7 @@ namespace Unity.Services.Relay
             var (host, max, joined) = _allocations[id];
             if (joined >= max) throw new RelayServiceException("Allocation is full");
             _allocations[id] = (host, max, joined + 1);
+            Unity.Netcode.NetworkManager.RelayJoined(id);
             return Task.FromResult(new JoinAllocation
             {
                 AllocationId = Guid.NewGuid(), Region = host.Region, ServerEndpoints = host.ServerEndpoints,

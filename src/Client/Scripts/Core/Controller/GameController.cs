@@ -65,7 +65,7 @@ namespace Game
             dealer.SetDeckSize(gm.DeckSize);
             _gameState = GameProgessionState.rulesdefined;
             resetGameStats();
-            gm.Opponent.ELO = gm.USE_QAI ? qai.ELO : ai.ELO;
+            if (!gm.isNetworkGame) gm.Opponent.ELO = gm.USE_QAI ? qai.ELO : ai.ELO;
         }
 
         private void resetGameStats()
