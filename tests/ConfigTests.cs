@@ -201,7 +201,19 @@ public class ConfigTests : EngineTest
     [Fact]
     public void Iso8601GivesTheEarlierTimeAndRefusesABadOne()
     {
-        Assert.Equal("2024-05-01T09:00:00Z", myIso8601Utils.GetEarlierIso8601("2024-05-01T10:00:00+00:00", "2024-05-01T09:00:00Z"));
+        string zone = Environment.GetEnvironmentVariable("TZ");
+        try
+        {
+            // An offset and the UTC marker compare as the same clock, away from UTC too.
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            Assert.Equal("2024-05-01T09:00:00Z", myIso8601Utils.GetEarlierIso8601("2024-05-01T10:00:00+00:00", "2024-05-01T09:00:00Z"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
         Assert.Equal("\"2024-04-30T23:59:59Z\"", myIso8601Utils.GetEarlierIso8601("\"2024-04-30T23:59:59Z\"", "2024-05-01T00:00:00Z"));
         Assert.Throws<FormatException>(() => myIso8601Utils.GetEarlierIso8601("2024-05-01T10:00:00Z", "yesterday"));
     }

@@ -77,8 +77,10 @@ public class GameTests : EngineTest
     }
 
     [Fact]
-    public void ExtendingWithACardThatIsNotTrumpIsRefusedAndFlashed()
+    public void ExtendingWithACardThatIsNotTrumpIsRefusedAndFlashed_AndEndsTheRound()
     {
+        int rounds = 0;
+        _scene.Listen("wonRoundEvent", (s, d) => rounds++);
         A_CardModelBase bad = null;
         PlayUntilIMayExtend(() => (bad = Hand.FirstOrDefault(c => !AIBase.isCardTrump(_scene.Dealer.GetTrickSlotsCards(), c))) != null);
         _messages.Clear();
@@ -89,6 +91,8 @@ public class GameTests : EngineTest
         Assert.Equal(1, _badMoveEvents);
         Assert.True(_scene.UI.transform.Cast<UnityEngine.Transform>().First(t => t.name == "BadMoveLayer").gameObject.activeSelf);
         Assert.Contains(bad, Hand);
+        Run(() => rounds == 1);
+        Assert.True(Gm.cardsPlayedInRoundCount < (int)Gm.DeckSize);
     }
 
     [Fact]

@@ -82,6 +82,8 @@ public class LobbyTests : EngineTest
         bool Challengeable(NetworkPlayerListItem row) => row.gameObject.GetComponentsInChildren<UIBlock2D>().Single(b => b.name == "challengeButton").gameObject.activeSelf;
         Assert.True(Challengeable(rows[0]));
         Assert.False(Challengeable(rows[1]));
+        rows[1].SetData(new NetworkPlayerEntry { PlayerName = "Other_Player", PlayerId = OtherId, PlayerStatus = ChallengeManager.StatusAvailable }, 1);
+        Assert.All(rows[1].gameObject.GetComponentsInChildren<TextBlock>(), t => Assert.Equal(Color.white, t.Color));
 
         Await(scene.Lobbies.LeaveCurrentLobbyAsync());
         Assert.Equal(new[] { OtherId }, Stored(others.Id).Players.Select(p => p.Id));
@@ -148,10 +150,12 @@ public class LobbyTests : EngineTest
         Host.RunUntil(() => false, 0.2f);
         var row = scene.Lobby.gameObject.GetComponentsInChildren<NetworkPlayerListItem>().Single(r => r.gameObject.activeInHierarchy
             && r.gameObject.GetComponentsInChildren<TextBlock>().First().Text == "Other_Player");
+        ClientIdentityManager.Identity.ELO = 1100;
         row.gameObject.GetComponentsInChildren<UIBlock2D>().Single(b => b.name == "challengeButton").Click();
         var mine = Stored(lobbyId);
         Assert.Equal(ChallengeManager.StatusChallanging, Data(mine, MyId, ChallengeManager.KeySourceStatus));
         Assert.Equal(OtherId, Data(mine, MyId, ChallengeManager.KeyTargetPlayerId));
+        Assert.Equal("1100", Data(mine, MyId, ChallengeManager.KeySourceElo));
 
         OtherWrites(lobbyId, (ChallengeManager.KeySourceStatus, ChallengeManager.StatusAccepted));
         Run(() => !string.IsNullOrEmpty(Stored(lobbyId).Players.Single(p => p.Id == MyId).Data.GetValueOrDefault(ChallengeManager.KEY_RELAYCODE)?.Value));

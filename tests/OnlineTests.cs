@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unity.Services.Authentication;
@@ -60,12 +61,22 @@ public class OnlineTests : EngineTest
 
         scene.UI.ShowLeaderBoard();
         Assert.Equal($"Your Rank: 31 on Level {me.playerLevel}", scene.LeaderBoard.transform.Cast<Transform>().First(t => t.name == "Title").GetComponent<TMPro.TextMeshPro>().text);
+
+        // My row, bound to another player's entry, keeps none of my highlight.
+        var row = scene.LeaderBoard.gameObject.GetComponentsInChildren<LeaderboardListItem>().First(r => r.RankText.Text == "->");
+        row.SetData(new LeaderboardEntry { playerName = "Other_29", score = 1971 }, 29);
+        Assert.All(new[] { row.RankText, row.NameText, row.ScoreText }, t => Assert.Equal(Color.white, t.Color));
     }
 
     [Fact]
     public void GoldIsAddedSpentSetAndRead_AndBadAmountsAreRefused()
     {
+        // A second call waits for the first one's initialization; a write on the empty cache leaves the other currencies to be read.
+        var set = EconomyManager.SetAsync("DIAMONDS", 7);
+        var all = EconomyManager.GetAllBalancesAsync();
         Await(UnityAuthenticator.InitializeUnityServicesWithEnv());
+        Assert.Equal(7, Await(set));
+        Assert.Equal(new Dictionary<string, long> { { "GOLD", 0 }, { "DIAMONDS", 7 } }, Await(all));
         Assert.Equal(50, Await(EconomyManager.AddAsync("GOLD", 50)));
         Assert.Equal(30, Await(EconomyManager.SpendAsync("GOLD", 20)));
         Assert.Equal(7, Await(EconomyManager.SetAsync("DIAMONDS", 7)));

@@ -22,7 +22,9 @@ public abstract class EngineTest : IDisposable
         UnityAuthenticator._isInitialized = false;
         LeaderboardManager.LeaderBoard.Clear();
         LeaderboardManager.MySurroundingScores.Clear();
-        typeof(EconomyManager).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        foreach (var flag in new[] { "_isInitialized", "_isInitializing" })
+            typeof(EconomyManager).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        ((System.Collections.IDictionary)typeof(EconomyManager).GetField("_balanceCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         DataPath = Directory.CreateTempSubdirectory("play7-").FullName;
         Application.persistentDataPath = DataPath;
     }

@@ -55,6 +55,7 @@ public static class EconomyManager
         if (_isInitialized || _isInitializing)
         {
             Debug.Log("[EconomyManager] InitializeAsync() skipped (already initializing/initialized).");
+            while (_isInitializing) await Task.Delay(100, cancellationToken);
             return;
         }
 
@@ -136,7 +137,7 @@ public static class EconomyManager
     {
         await EnsureReadyAsync(cancellationToken);
 
-        if (!forceRefresh && CacheIsFresh())
+        if (!forceRefresh && CacheIsFresh() && _balanceCache.Count >= CURRENCYSTRINGS.Length)
         {
             return new Dictionary<string, long>(_balanceCache);
         }

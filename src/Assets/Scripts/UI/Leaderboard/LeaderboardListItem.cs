@@ -43,6 +43,8 @@ public class LeaderboardListItem : MonoBehaviour, IUIListItem<LeaderboardEntry>,
         }
         else
         {
+            pulseTween.Stop();
+            RankText.Color = NameText.Color = ScoreText.Color = Color.white;
             Background.Color = (index % 2 == 0) 
                 ? new Color(1, 1, 1, 0.04f) 
                 : new Color(1, 1, 1, 0); 

@@ -53,6 +53,8 @@ public class NetworkPlayerListItem : MonoBehaviour, IUIListItem<NetworkPlayerEnt
         }
         else
         {
+            pulseTween.Stop();
+            nameText.Color = statusText.Color = eloText.Color = playerLevelText.Color = Color.white;
             Background.Color = (index % 2 == 0)
                 ? new Color(1, 1, 1, 0.04f)
                 : new Color(1, 1, 1, 0);

@@ -395,7 +395,7 @@ namespace Game
 
         private bool isRoundOn(bool exitRound)
         {
-            return gm.cardsPlayedInRoundCount < (int)gm.DeckSize;
+            return !exitRound && gm.cardsPlayedInRoundCount < (int)gm.DeckSize;
         }
 
         private async Task<InteractionOutcome> handleInteraction(bool isPlayerTurn)

@@ -18,7 +18,7 @@ public static class myIso8601Utils
         if (!DateTime.TryParse(
                 isoString,
                 System.Globalization.CultureInfo.InvariantCulture,
-                System.Globalization.DateTimeStyles.RoundtripKind,
+                System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal,
                 out DateTime result))
         {
             throw new FormatException($"Invalid ISO 8601 format in {paramName}: '{isoString}'");

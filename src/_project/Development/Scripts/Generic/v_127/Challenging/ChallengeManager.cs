@@ -96,7 +96,9 @@ public class ChallengeManager : MonoBehaviour
             { KeySourceStatus,    new PlayerDataObject(vis, myChallangeStatus.challangeStatus.ToString()) },
             { KeyTargetPlayerId,  new PlayerDataObject(vis, myChallangeStatus.targetPlayerId) },
             { KeySourceId,        new PlayerDataObject(vis, myChallangeStatus.sourceId) },
-            { KeySourcePlayerName,new PlayerDataObject(vis, myChallangeStatus.sourcePlayerName) }
+            { KeySourcePlayerName,new PlayerDataObject(vis, myChallangeStatus.sourcePlayerName) },
+            { KeySourceElo,       new PlayerDataObject(vis, myChallangeStatus.sourceElo) },
+            { KeySourceLevel,     new PlayerDataObject(vis, myChallangeStatus.sourceLevel) }
         };
         try
         {
@@ -297,7 +299,7 @@ public class ChallengeManager : MonoBehaviour
                     await Task.Delay(1000);
                     Debug.Log($"✅ Delay complete, proceeding with AcceptChallenge logic");
 
-                    Player hostPlayer = opponent;
+                    Player hostPlayer = LobbyManager.Instance.CurrentLobby?.Players.Find(p => p.Id == opponent?.Id);
                     if(hostPlayer == null) { Debug.LogError("hostPlayer is null!!");    }
 
                     if(hostPlayer != null && hostPlayer.Data == null ) { Debug.LogError("hostPlayer.data is null!!"); }
@@ -426,11 +428,11 @@ public class ChallengeManager : MonoBehaviour
         /// <summary>
         /// The UI answered, either Accept or Deny the challenge. 
         /// </summary>
-        public void onChallangeUIAnswerRecieved(Component sender, object data)
+        public async void onChallangeUIAnswerRecieved(Component sender, object data)
         {
             if ((bool)data == true)
             {
-                AcceptChallenge();
+                await AcceptChallenge();
             }
             else
             {
@@ -441,7 +443,7 @@ public class ChallengeManager : MonoBehaviour
                     { challangeInfoValues.status.ToString(), new PlayerDataObject( PlayerDataObject.VisibilityOptions.Member, StatusDenied) }
                 };
 
-                LobbyService.Instance.UpdatePlayerAsync(
+                await LobbyService.Instance.UpdatePlayerAsync(
                     LobbyManager.Instance.CurrentLobby.Id,
                     AuthenticationService.Instance.PlayerId,
                     new UpdatePlayerOptions { Data = data2 }
