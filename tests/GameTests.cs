@@ -84,6 +84,7 @@ public class GameTests : EngineTest
         A_CardModelBase bad = null;
         PlayUntilIMayExtend(() => (bad = Hand.FirstOrDefault(c => !AIBase.isCardTrump(_scene.Dealer.GetTrickSlotsCards(), c))) != null);
         _messages.Clear();
+        rounds = 0;
         bad.SendMessage("OnMouseDown");
 
         Assert.Equal("Bad Move", _messages[0]);
