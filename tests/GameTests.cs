@@ -77,14 +77,16 @@ public class GameTests : EngineTest
     }
 
     [Fact]
-    public void ExtendingWithACardThatIsNotTrumpIsRefusedAndFlashed_AndEndsTheRound()
+    public void ExtendingWithACardThatIsNotTrumpIsRefusedAndFlashed_AndRestartsTheRound()
     {
-        int rounds = 0;
-        _scene.Listen("wonRoundEvent", (s, d) => rounds++);
+        int rounds = 0, won = 0;
+        _scene.Listen("startRoundEvent", (s, d) => rounds++);
+        _scene.Listen("wonRoundEvent", (s, d) => won++);
         A_CardModelBase bad = null;
         PlayUntilIMayExtend(() => (bad = Hand.FirstOrDefault(c => !AIBase.isCardTrump(_scene.Dealer.GetTrickSlotsCards(), c))) != null);
         _messages.Clear();
-        rounds = 0;
+        rounds = won = 0;
+        var points = (Gm.Player.GamePoints, Gm.Opponent.GamePoints);
         bad.SendMessage("OnMouseDown");
 
         Assert.Equal("Bad Move", _messages[0]);
@@ -93,7 +95,8 @@ public class GameTests : EngineTest
         Assert.True(_scene.UI.transform.Cast<UnityEngine.Transform>().First(t => t.name == "BadMoveLayer").gameObject.activeSelf);
         Assert.Contains(bad, Hand);
         Run(() => rounds == 1);
-        Assert.True(Gm.cardsPlayedInRoundCount < (int)Gm.DeckSize);
+        Assert.Equal(0, won);
+        Assert.Equal(points, (Gm.Player.GamePoints, Gm.Opponent.GamePoints));
     }
 
     [Fact]

@@ -281,6 +281,7 @@ namespace Game
                 gm.Opponent.isMyTurn = !gm.Player.isMyTurn;
             } while (isRoundOn(exitRound));
 
+            if (exitRound) return;
             calculateRoundWinner();
             _gameState = GameProgessionState.wonRound;
             wonRoundEvent.Raise(this, gm);
