@@ -126,9 +126,9 @@ public class DeckView : MonoBehaviour
         return shuffledSlot.GetCardCountInSlot();
     }
 
-    public int GetCardCountInPlayerWonSlot(bool getPLayerSlot)
+    public int GetCardCountInPlayerWonSlot(bool getPlayerSlot)
     {
-        if (!getPLayerSlot)
+        if (!getPlayerSlot)
             return oponentWonCardsSlot.GetCardCountInSlot();
 
         return playersWonCardsSlot.GetCardCountInSlot();
@@ -237,7 +237,7 @@ public class DeckView : MonoBehaviour
 
     async Task UIShuffle()
     {
-        await MoveCardsOneAfterOnother(targetSlot: baseSlot, firstCardIndeck: 0, count: (int)_deck.DeckSize,
+        await MoveCardsOneAfterAnother(targetSlot: baseSlot, firstCardInDeck: 0, count: (int)_deck.DeckSize,
             animationDuration: 0.1f);
 
         await MoveCardsAtTheSameTime(targetSlot: deckUpSlot, firstCardInDeck: ((int)_deck.DeckSize / 2),
@@ -357,7 +357,7 @@ public class DeckView : MonoBehaviour
 
     private async Task PunchCard(A_CardModelBase card, float animationDuration = 0.2f) //Currently in an Async Function and we work with tasks so this must be async
     {
-        float _acceleratedAniamtionDuration = animationDuration / _animationAccelerator;
+        float _acceleratedAnimationDuration = animationDuration / _animationAccelerator;
 
         if (_parentSequence.isAlive)
         {
@@ -368,15 +368,15 @@ public class DeckView : MonoBehaviour
         PrimeTween.Tween.CompleteAll(card.transform);
 
         await PrimeTween.Tween.PunchLocalPosition(card.transform, strength: new Vector3(0, 0, 1),
-            duration: _acceleratedAniamtionDuration);
+            duration: _acceleratedAnimationDuration);
     }
 
-    private async Task MoveCardsOneAfterOnother(CardSlot targetSlot, int firstCardIndeck, int count,
+    private async Task MoveCardsOneAfterAnother(CardSlot targetSlot, int firstCardInDeck, int count,
         float animationDuration = 0.1f)
     {
         Transform t = (targetSlot).transform;
 
-        float _acceleratedAniamtionDuration = animationDuration / _animationAccelerator;
+        float _acceleratedAnimationDuration = animationDuration / _animationAccelerator;
 
         if (_parentSequence.isAlive)
         {
@@ -386,16 +386,16 @@ public class DeckView : MonoBehaviour
 
         _parentSequence = Sequence.Create();
 
-        for (int i = firstCardIndeck; i < firstCardIndeck + count; i++)
+        for (int i = firstCardInDeck; i < firstCardInDeck + count; i++)
         {
             targetSlot.AddCard(_uiCards[i].GetComponent<A_CardModelBase>());
             int cardsInSlot = targetSlot.GetCardCountInSlot();
 
             Sequence animSequence = Sequence.Create()
                 .Group(Tween.LocalPosition(_uiCards[i].transform,
-                    t.localPosition + new Vector3(0, cardsInSlot * _cardHeight, 0), _acceleratedAniamtionDuration,
+                    t.localPosition + new Vector3(0, cardsInSlot * _cardHeight, 0), _acceleratedAnimationDuration,
                     Ease.InOutSine))
-                .Group(Tween.LocalRotation(_uiCards[i].transform, t.localRotation, _acceleratedAniamtionDuration,
+                .Group(Tween.LocalRotation(_uiCards[i].transform, t.localRotation, _acceleratedAnimationDuration,
                     Ease.InOutSine));
             _parentSequence.Chain(animSequence);
         }
@@ -408,7 +408,7 @@ public class DeckView : MonoBehaviour
     {
         Transform t = targetSlot.transform;
 
-        float _acceleratedAniamtionDuration = animationDuration / _animationAccelerator;
+        float _acceleratedAnimationDuration = animationDuration / _animationAccelerator;
 
 
         var card = parentSlot.TopCard();
@@ -424,8 +424,8 @@ public class DeckView : MonoBehaviour
 
         _parentSequence = Sequence.Create()
             .Group(Tween.LocalPosition(card.transform, t.localPosition + new Vector3(0, cardsInSlot * _cardHeight, 0),
-                _acceleratedAniamtionDuration, Ease.InOutSine))
-            .Group(Tween.LocalRotation(card.transform, t.localRotation, _acceleratedAniamtionDuration, Ease.InOutSine));
+                _acceleratedAnimationDuration, Ease.InOutSine))
+            .Group(Tween.LocalRotation(card.transform, t.localRotation, _acceleratedAnimationDuration, Ease.InOutSine));
 
         await _parentSequence;
     }
@@ -433,7 +433,7 @@ public class DeckView : MonoBehaviour
     private async Task MoveCardsAtTheSameTime(CardSlot targetSlot, int firstCardInDeck, int count = 1,
         float animationDuration = 0.5f)
     {
-        float _acceleratedAniamtionDuration = animationDuration / _animationAccelerator;
+        float _acceleratedAnimationDuration = animationDuration / _animationAccelerator;
 
         Transform t = targetSlot.transform;
 
@@ -452,9 +452,9 @@ public class DeckView : MonoBehaviour
 
             Sequence animSequence = Sequence.Create()
                 .Group(Tween.LocalPosition(_uiCards[i].transform,
-                    t.localPosition + new Vector3(0, cardsInSlot * _cardHeight, 0), _acceleratedAniamtionDuration,
+                    t.localPosition + new Vector3(0, cardsInSlot * _cardHeight, 0), _acceleratedAnimationDuration,
                     Ease.InOutSine))
-                .Group(Tween.Rotation(_uiCards[i].transform, t.rotation, _acceleratedAniamtionDuration,
+                .Group(Tween.Rotation(_uiCards[i].transform, t.rotation, _acceleratedAnimationDuration,
                     Ease.InOutSine));
 
             _parentSequence.Group(animSequence);

@@ -59,7 +59,7 @@ public class SystemInfoDisplay : MonoBehaviour
         return s;
     }
 
-    public static string GetSystemInfoString2()
+    public static string GetDetailedSystemInfoString()
     {
         var sb = new System.Text.StringBuilder(4096);
 
@@ -263,9 +263,9 @@ public class SystemInfoDisplay : MonoBehaviour
         return $"x:{r.x:F1}, y:{r.y:F1}, w:{r.width:F1}, h:{r.height:F1}";
     }
 
-    private void OnGUI2()
+    private void DrawDetailedSystemInfo()
     {
-        string text = GetSystemInfoString2();
+        string text = GetDetailedSystemInfoString();
 
         float pad = 12f;
         GUILayout.BeginArea(new Rect(pad, pad, Screen.width - 2 * pad, Screen.height - 2 * pad));

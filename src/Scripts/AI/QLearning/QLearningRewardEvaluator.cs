@@ -73,11 +73,11 @@ public static class QLearningRewardEvaluator
             return -5f;
         }
         // How many Cards of that Value remain in hand?
-        int remaianingSameCards = handCards.Count(card => card.Value == playedCard.Value);
+        int remainingSameCards = handCards.Count(card => card.Value == playedCard.Value);
 
-        if(remaianingSameCards >=1)
+        if(remainingSameCards >=1)
         {
-            returnValue += 2 + (remaianingSameCards - 2);
+            returnValue += 2 + (remainingSameCards - 2);
         }
         return returnValue;
     }
