@@ -279,7 +279,7 @@ public class DeckView : MonoBehaviour
 
         for (int i = 0; i < cards.Count; i++)
         {
-            var c = (GameObject)Instantiate(cardPrefab, this.transform);
+            var c = Instantiate(cardPrefab, this.transform);
 
             if (i == 0)
             {
@@ -374,7 +374,7 @@ public class DeckView : MonoBehaviour
     private async Task MoveCardsOneAfterAnother(CardSlot targetSlot, int firstCardInDeck, int count,
         float animationDuration = 0.1f)
     {
-        Transform t = (targetSlot).transform;
+        Transform t = targetSlot.transform;
 
         float _acceleratedAnimationDuration = animationDuration / _animationAccelerator;
 

@@ -110,7 +110,7 @@ public class LeaderboardManager : MonoBehaviour
     /// <summary>
     /// Fetches and updates the LeaderBoard list with top N players.
     /// </summary>
-    private static async Task<List<PlayerScore>> GetTopScoresAsync(string leaderboardId = "SedmaElo", int limit = 100)
+    private static async Task<List<PlayerScore>> GetTopScoresAsync(string leaderboardId = EloLeaderboardId, int limit = 100)
     {
         await InitializeAsync();
         try
@@ -150,7 +150,7 @@ public class LeaderboardManager : MonoBehaviour
         return LeaderBoard;
     }
 
-    public static async Task<PlayerScore> GetMyScoreAsync(string leaderboardId = "SedmaElo")
+    public static async Task<PlayerScore> GetMyScoreAsync(string leaderboardId = EloLeaderboardId)
     {
         await InitializeAsync();
 
@@ -190,7 +190,7 @@ public class LeaderboardManager : MonoBehaviour
         }
     }
 
-    public static async Task<List<PlayerScore>> GetSurroundingScoresAsync(int range = 25, string leaderboardId = "SedmaElo")
+    public static async Task<List<PlayerScore>> GetSurroundingScoresAsync(int range = 25, string leaderboardId = EloLeaderboardId)
     {
         await InitializeAsync();
 

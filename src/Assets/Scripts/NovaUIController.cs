@@ -171,9 +171,7 @@ public class NovaUIController : MonoBehaviour
         MessageBox.gameObject.SetActive(false);
         Statistics.gameObject.SetActive(false);
 
-        string str = "New Round";
-        
-        InfoBox.text = str;
+        InfoBox.text = "New Round";
 
         OpponentELO.text = "ELO: " + gm.Opponent.ELO;
     }
@@ -348,9 +346,7 @@ public class NovaUIController : MonoBehaviour
         InfoLoadingFromServer.gameObject.SetActive(false);
 
         
-        string str = "let's play again!";
-        
-        InfoBox.text = str;
+        InfoBox.text = "let's play again!";
 
         innerHUD.gameObject.SetActive(true);
 

@@ -43,7 +43,7 @@ public class GameModel : MonoBehaviour
     public bool USE_QAI = false;
 
     /// <summary>
-    /// Struct for holding Playern state-informationBuiltInParameters
+    /// Struct for holding a player's state information
     /// </summary>
     [Serializable]
     public struct PlayerState

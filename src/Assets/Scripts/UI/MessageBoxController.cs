@@ -11,8 +11,7 @@ public class MessageBoxController : MonoBehaviour
         Title.text = title;
         try
         {
-            string msg = message;
-            Message.text = msg;
+            Message.text = message;
         }
         catch (System.Exception e)
         {

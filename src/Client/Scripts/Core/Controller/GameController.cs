@@ -732,7 +732,7 @@ namespace Game
                 }
                 else
                 {
-                    _waitForCardClick.SetResult((A_CardModelBase)sender);
+                    _waitForCardClick.SetResult(card);
                 }
             }
             catch (InvalidOperationException e)
