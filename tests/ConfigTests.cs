@@ -53,19 +53,6 @@ public class ConfigTests : EngineTest
         return server;
     }
 
-    private readonly StringWriter _log = new();
-
-    /// <summary>Runs the action with the log (standard error) going to an emptied _log.</summary>
-    private string Logged(Action act)
-    {
-        var stderr = Console.Error;
-        _log.GetStringBuilder().Clear();
-        Console.SetError(TextWriter.Synchronized(_log));
-        try { act(); }
-        finally { Console.SetError(stderr); }
-        return _log.ToString();
-    }
-
     private static void ForgetConfig() =>
         RemoteGameDataLoader.AESKeyBase64 = RemoteGameDataLoader.AESIVBase64 = RemoteGameDataLoader.MinVersionRequired = null;
 
@@ -125,7 +112,7 @@ public class ConfigTests : EngineTest
     }
 
     [Fact]
-    public void ScreenWatcherRaisesItsEventsAndTheScreenInfoShowsTheNewStatus()
+    public void ScreenWatcherRaisesItsEventsAndTheScreenInfoShowsTheNewStatus_SysInfoMarksAnUnknownBattery()
     {
         var (orientation, resolution) = (Screen.orientation, Screen.currentResolution);
         try
@@ -145,6 +132,8 @@ public class ConfigTests : EngineTest
             Host.Frame();
             Assert.Equal(small, raised.Last());
             Assert.StartsWith("800 x 600 @ 30Hz Portrait", info.text);
+            scene.UI.showSysInfo();
+            Assert.Contains("Battery Level: N/A\n", scene.MessageBox.Message.text);
         }
         finally
         {

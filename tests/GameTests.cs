@@ -122,6 +122,9 @@ public class GameTests : EngineTest
         _scene.Listen("playedCardEvent", (s, d) => played++);
         StartGame();
         WaitForMyTurn();
+        // the hidden start button's pulse stops on its border's own colour (the scene gives it none), not its white fill
+        Assert.False(_scene.StartButton.gameObject.activeSelf);
+        Assert.Equal(new Color(), _scene.StartButton.Border.Color);
         _scene.Game.OnButtonHintClicked();
         Assert.Contains(_messages.Last(), Hand.Select(c => c.Name));
 
@@ -136,6 +139,12 @@ public class GameTests : EngineTest
         _scene.Game.OnToggleQAI();
         Assert.Equal(_scene.Ai.ELO, Gm.Opponent.ELO);
 
+        while (!(Gm.PlayerComesNextRound && Gm.cardsInTrickCount == 0))
+        {
+            _message = null;
+            (Gm.cardsInTrickCount % 2 == 0 && Gm.cardsInTrickCount > 0 ? _scene.TrickSlots[0].TopCard() : Hand[0]).SendMessage("OnMouseDown");
+            WaitForMyTurn();
+        }
         int before = played;
         _scene.Game.OnToggleSelfPlay();
         Assert.True(played > before);

@@ -57,6 +57,8 @@ public class LobbyTests : EngineTest
     {
         var scene = Scene.Build();
         Host.Frame();
+        Assert.Contains("Player is not signed in", Logged(() => { scene.Lobbies.CreateOwnLobby(); Host.Frame(); }));
+        Assert.Null(scene.Lobbies.CurrentLobby);
         Await(scene.Lobbies.SignInAndJoinLobby());
         var own = Lobbies.QueryLobbiesAsync().Result.Results.Single();
         Assert.Equal(MyId, own.HostId);
@@ -84,6 +86,9 @@ public class LobbyTests : EngineTest
         Assert.False(Challengeable(rows[1]));
         rows[1].SetData(new NetworkPlayerEntry { PlayerName = "Other_Player", PlayerId = OtherId, PlayerStatus = ChallengeManager.StatusAvailable }, 1);
         Assert.All(rows[1].gameObject.GetComponentsInChildren<TextBlock>(), t => Assert.Equal(Color.white, t.Color));
+        var lobbyRow = scene.Lobby.gameObject.GetComponentsInChildren<LobbyListItem>().First(r => r.gameObject.activeInHierarchy);
+        lobbyRow.SetData(new LobbyEntry { lobbyID = "full-lobby", PlayerName = "Third", LobbyStatus = LobbyManager.LobbyStatusValues.full.ToString() }, 0);
+        Assert.All(lobbyRow.gameObject.GetComponentsInChildren<UIBlock2D>().Where(b => b.name.EndsWith("Button")), b => Assert.False(b.gameObject.activeSelf));
 
         Await(scene.Lobbies.LeaveCurrentLobbyAsync());
         Assert.Equal(new[] { OtherId }, Stored(others.Id).Players.Select(p => p.Id));
@@ -115,6 +120,11 @@ public class LobbyTests : EngineTest
         Run(() => scene.Challenges.myChallangeStatus.challangeStatus == ChallengeManager.challangeStatusValues.available);
         Assert.Equal("", scene.Challenges.myChallangeStatus.sourceId);
         Assert.Equal(ChallengeManager.StatusAvailable, Data(Stored(lobbyId), MyId, ChallengeManager.KeySourceStatus));
+
+        scene.ChallengeBox.onButtonAccepted();
+        Host.RunUntil(() => false, 0.2f);
+        Assert.Equal(ChallengeManager.StatusAvailable, Data(Stored(lobbyId), MyId, ChallengeManager.KeySourceStatus));
+        Assert.False(scene.Network.IsListening);
     }
 
     [Fact]
@@ -143,7 +153,15 @@ public class LobbyTests : EngineTest
     }
 
     [Fact]
-    public void AChallengeAcceptedByTheOtherStartsTheRelayHost_AndWritesItsJoinCode()
+    public void AChallengeAcceptedByTheOtherStartsTheRelayHostInItsRegion_AndWritesItsJoinCode()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ja-JP");
+        try { HostsAcceptedChallenge(); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+    }
+
+    private void HostsAcceptedChallenge()
     {
         var (scene, lobbyId) = InLobbyWithOther();
         scene.UI.ShowLobby();
@@ -162,6 +180,7 @@ public class LobbyTests : EngineTest
         Assert.True(scene.Network.IsServer && scene.Network.IsListening);
         string code = Data(Stored(lobbyId), MyId, ChallengeManager.KEY_RELAYCODE);
         var joined = RelayService.Instance.JoinAllocationAsync(code).Result;
+        Assert.Equal("asia-northeast1", joined.Region);
         Assert.Equal(scene.Network.GetComponent<UnityTransport>().RelayServerData.ConnectionData, joined.HostConnectionData);
         var player = scene.Network.ConnectedClientsList.First().PlayerObject.GetComponent<NetworkPlayerState>();
         Assert.Equal(ClientIdentityManager.CurrentPlayerName, player.DisplayName.Value.ToString());

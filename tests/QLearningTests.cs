@@ -34,6 +34,17 @@ public class QLearningTests : EngineTest
     }
 
     [Fact]
+    public void AStatsFileThatWasNotResetOnStartKeepsItsRows()
+    {
+        var scene = Start();
+        var path = Path.Combine(DataPath, "qai_stats.csv");
+        File.WriteAllText(path, "RoundsPlayed\n1\n");
+        scene.Qai.LogRoundStats(0, new GameModel.Statistics { WonRounds = 1 });
+        Assert.Equal(new[] { "RoundsPlayed", "1" }, File.ReadAllLines(path).Take(2));
+        Assert.Equal(3, File.ReadAllLines(path).Length);
+    }
+
+    [Fact]
     public void AtEpsilonZeroItPlaysTheBestValuedAction_AndATrickMovesThatValueTowardsItsReward()
     {
         var scene = Start();

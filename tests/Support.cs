@@ -52,5 +52,18 @@ public abstract class EngineTest : IDisposable
         return memory;
     }
 
+    protected readonly StringWriter _log = new();
+
+    /// <summary>Runs the action with the log (standard error) going to an emptied _log.</summary>
+    protected string Logged(Action act)
+    {
+        var stderr = Console.Error;
+        _log.GetStringBuilder().Clear();
+        Console.SetError(TextWriter.Synchronized(_log));
+        try { act(); }
+        finally { Console.SetError(stderr); }
+        return _log.ToString();
+    }
+
     protected static void Run(Func<bool> until, float seconds = 10) => Assert.True(Host.RunUntil(until, seconds), "timed out");
 }

@@ -172,7 +172,7 @@ public class DeckView : MonoBehaviour
         Tween.CompleteAll();
         Tween.StopAll();
 
-        await MoveCardsAtTheSameTime(targetSlot: initialSpawnSlot, firstCardInDeck: 0, count: -((int)_deck.DeckSize),
+        await MoveCardsAtTheSameTime(targetSlot: initialSpawnSlot, firstCardInDeck: 0, count: (int)_deck.DeckSize,
             animationDuration: 0.5f);
 
 

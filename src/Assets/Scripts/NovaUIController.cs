@@ -306,11 +306,11 @@ public class NovaUIController : MonoBehaviour
 
         tx.text = txt;
 
-        Tween.Custom(Color.white, Color.clear, 1.0f,
+        Tween fade = Tween.Custom(Color.white, Color.clear, 1.0f,
             onValueChange: newVal => tx.color = newVal);
 
-        await Tween.LocalPosition(flyTxt.transform, new Vector3(0, -333, -666), 0.5f)
-            .OnComplete(() => { Object.Destroy(flyTxt); });
+        await Tween.LocalPosition(flyTxt.transform, new Vector3(0, -333, -666), 0.5f);
+        await fade;
 
         Object.Destroy(flyTxt);
     }

@@ -23,7 +23,7 @@ public sealed class PulsingBorderTween : MonoBehaviour
 
     void Awake()
     {
-        borderBaseColor = border.Color;
+        borderBaseColor = border.Border.Color;
         baseScale = border.transform.localScale;
         baseBorderWidth = border.Border.Width;
     }
@@ -70,6 +70,7 @@ public sealed class PulsingBorderTween : MonoBehaviour
         borderWidthTween.Stop();
 
         border.Border.Width = baseBorderWidth;
+        border.Border.Color = borderBaseColor;
         border.transform.localScale = baseScale;
     }
 }

@@ -54,7 +54,7 @@ public class SystemInfoDisplay : MonoBehaviour
         s += $"NPOT Support: {SystemInfo.npotSupport}\n";
         s += $"Shader Level: {SystemInfo.graphicsShaderLevel}\n\n";
 
-        s += $"Battery Level: {SystemInfo.batteryLevel * 100f}%\n";
+        s += "Battery Level: " + (SystemInfo.batteryLevel >= 0 ? $"{SystemInfo.batteryLevel * 100f}%" : "N/A") + "\n";
         s += $"Battery Status: {SystemInfo.batteryStatus}\n\n";
         return s;
     }

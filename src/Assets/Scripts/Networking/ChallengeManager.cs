@@ -233,6 +233,7 @@ public class ChallengeManager : MonoBehaviour
             if (opponent == null)
             {
                 Debug.LogError("Opponent is null!!");
+                return;
             }
             bool opponentIsWebGL = false;
             if (opponent != null && opponent.Data != null &&

@@ -139,9 +139,9 @@ public class LobbyManager : MonoBehaviour
         }
     }
 
-    public void CreateOwnLobby()
+    public async void CreateOwnLobby()
     {
-        CreateOwnLobbyAsync(); //un launched!
+        await CreateOwnLobbyAsync();
     }
 
     public async Task CreateOwnLobbyAsync()

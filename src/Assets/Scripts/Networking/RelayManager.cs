@@ -219,7 +219,7 @@ public class RelayManager : MonoBehaviour
             }
 
             // 1) Create allocation (with timeouts)
-            var allocTask = RelayService.Instance.CreateAllocationAsync(System.Math.Max(1, maxConnections - 1));
+            var allocTask = RelayService.Instance.CreateAllocationAsync(System.Math.Max(1, maxConnections - 1), await EnsureRegionAsync());
             var first = await Task.WhenAny(allocTask, Task.Delay(8000));
             if (first != allocTask) throw new System.TimeoutException("CreateAllocation timeout");
             Allocation allocation = allocTask.Result;

@@ -95,7 +95,7 @@ public class QLearningAI : MonoBehaviour, IAIPlayer
         // === CSV LOGGING ===
 
         // Create header if not existing
-        if (!csvInitialized)
+        if (!csvInitialized && !File.Exists(statsLogPath))
         {
             File.WriteAllText(statsLogPath,
                         "RoundsPlayed,RoundsWon,roundWinrate,RoundReward,CumulativeReward,avgReward,Response Count,States created,States found,Trick Played count,WonTricks,TrickWinRate,ELO,Epsilon\n");

@@ -51,6 +51,9 @@ public class LobbyListItem : MonoBehaviour, IUIListItem<LobbyEntry>, ISelectable
                     leaveButton.gameObject.SetActive(false);
                     return;
                 }
+                joinButton.gameObject.SetActive(false);
+                leaveButton.gameObject.SetActive(false);
+                return;
             }
             joinButton.gameObject.SetActive(false);
             leaveButton.gameObject.SetActive(true);

@@ -767,9 +767,9 @@ namespace Game
         public void OnToggleSelfPlay()
         {
             gm.SELFPLAY = !gm.SELFPLAY;
-            if (_gameState == GameProgessionState.playing && gm.SELFPLAY && !gm.PlayerComesNextRound)
+            if (_gameState == GameProgessionState.playing && gm.SELFPLAY && gm.Player.isMyTurn)
             {
-                _waitForCardClick.SetResult(ai.DoResponse(dealer.GetCardsFromSlots(dealer.GetPlayerSlots()), gm.Player, gm.Opponent, AIBase.getAIAction(gm.cardsInTrickCount), gm.CardsPlayedMemory, gm.cardsPlayedInRoundCount, dealer.GetTrickSlotsCards(), 7));
+                _waitForCardClick.TrySetResult(ai.DoResponse(dealer.GetCardsFromSlots(dealer.GetPlayerSlots()), gm.Player, gm.Opponent, AIBase.getAIAction(gm.cardsInTrickCount), gm.CardsPlayedMemory, gm.cardsPlayedInRoundCount, dealer.GetTrickSlotsCards(), 7));
             }
         }
     }
