@@ -43,10 +43,16 @@ public class GameTests : EngineTest
             WaitForMyTurn();
             _message = null;
             if (Gm.cardsInTrickCount == 2 && Gm.PlayerComesNextRound && extendHere()) return;
-            if (Gm.cardsInTrickCount % 2 == 0 && Gm.cardsInTrickCount > 0) _scene.TrickSlots[0].TopCard().SendMessage("OnMouseDown");
-            else Hand[0].SendMessage("OnMouseDown");
+            PlayOn();
         }
         Assert.Fail("never got to extend a trick");
+    }
+
+    /// <summary>Clicks the trick when it holds a full round of cards, else the first hand card.</summary>
+    private void PlayOn()
+    {
+        if (Gm.cardsInTrickCount % 2 == 0 && Gm.cardsInTrickCount > 0) _scene.TrickSlots[0].TopCard().SendMessage("OnMouseDown");
+        else Hand[0].SendMessage("OnMouseDown");
     }
 
     [Fact]
@@ -142,7 +148,7 @@ public class GameTests : EngineTest
         while (!(Gm.PlayerComesNextRound && Gm.cardsInTrickCount == 0))
         {
             _message = null;
-            (Gm.cardsInTrickCount % 2 == 0 && Gm.cardsInTrickCount > 0 ? _scene.TrickSlots[0].TopCard() : Hand[0]).SendMessage("OnMouseDown");
+            PlayOn();
             WaitForMyTurn();
         }
         int before = played;

@@ -40,8 +40,9 @@ public class QLearningTests : EngineTest
         var path = Path.Combine(DataPath, "qai_stats.csv");
         File.WriteAllText(path, "RoundsPlayed\n1\n");
         scene.Qai.LogRoundStats(0, new GameModel.Statistics { WonRounds = 1 });
-        Assert.Equal(new[] { "RoundsPlayed", "1" }, File.ReadAllLines(path).Take(2));
-        Assert.Equal(3, File.ReadAllLines(path).Length);
+        var rows = File.ReadAllLines(path);
+        Assert.Equal(3, rows.Length);
+        Assert.Equal(new[] { "RoundsPlayed", "1" }, rows.Take(2));
     }
 
     [Fact]
